@@ -59,7 +59,7 @@ namespace Runner
                     MessageBox.Show(
                         string.Format("No Resources found in '{0}'.", parent.GetName().Name));
 
-                var data = rm.GetObject(assemblyName);
+                var data = rm.GetObject(assemblyName, System.Globalization.CultureInfo.InvariantCulture);
                 if (data == null)
                 {
                     MessageBox.Show(
