@@ -62,9 +62,12 @@ namespace Runner
                 var data = rm.GetObject(assemblyName, System.Globalization.CultureInfo.InvariantCulture);
                 if (data == null)
                 {
-                    MessageBox.Show(
-                        string.Format("No '{0}' found in '{1}'.", assemblyName, parent.GetName().Name));
+                    // Missing translations are normal: only libraries are reported, once.
+                    if (!assemblyName.EndsWith("_resources.dll"))
+                        MessageBox.Show(
+                            string.Format("No '{0}' found in '{1}'.", assemblyName, parent.GetName().Name));
                     // Returning null lets the runtime report the load failure as usual.
+                    assemblies.Add(assemblyName, null);
                     return null;
                 }
 

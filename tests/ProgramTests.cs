@@ -66,6 +66,10 @@ namespace Runner.Tests
 
             Assert.NotEmpty(CloseForms(() => result = resolver(null, new ResolveEventArgs("Missing.Library"))));
             Assert.Null(result);
+            // A library is reported once, and a translation that isn't packed not at all.
+            Assert.Empty(CloseForms(() => resolver(null, new ResolveEventArgs("Missing.Library"))));
+            Assert.Empty(CloseForms(() => result = resolver(null, new ResolveEventArgs("Runner.resources, Culture=de-DE"))));
+            Assert.Null(result);
         }
     }
 }
