@@ -119,7 +119,7 @@ namespace Runner
 
         public static void Start()
         {
-            new Worksheets(System.Reflection.Assembly.GetExecutingAssembly());
+            new Worksheets(Assembly.GetExecutingAssembly());
 
             Application.Run(new Viewer());
         }
