@@ -71,9 +71,7 @@ namespace Runner
                     return null;
                 }
 
-                data = Decompress((byte[])data);
-
-                var assembly = Assembly.Load((byte[])data);
+                var assembly = Assembly.Load(Decompress((byte[])data));
 
                 assemblies.Add(assemblyName, assembly);
 
