@@ -66,8 +66,8 @@ namespace Runner
                     if (!assemblyName.EndsWith("_resources.dll"))
                         MessageBox.Show(
                             string.Format("No '{0}' found in '{1}'.", assemblyName, parent.GetName().Name));
-                    // Returning null lets the runtime report the load failure as usual.
                     assemblies.Add(assemblyName, null);
+                    // Returning null lets the runtime report the load failure as usual.
                     return null;
                 }
 
